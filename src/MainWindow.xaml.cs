@@ -48,10 +48,12 @@ namespace ReportConverter
                 int total = 0, failed = 0;
                 for (int i =0; i < FileNames.Length; i++)
                 {
+                    IRecordSequence recordsequence = null;
+                    FileStream fs = null;
                     try {
-                        IRecordSequence recordsequence = null;
                         recordsequence = new FileRecordSequence(FileNames[i], FileAccess.Read);
-                        FileStream fs = new FileStream(DestinationFolder +
+                        Directory.CreateDirectory(DestinationFolder);
+                        fs = new FileStream(DestinationFolder +
                               @"\" + System.IO.Path.GetFileNameWithoutExtension(FileNames[i]) + "_conv_.txt", FileMode.Create);
                         byte[] CR = System.Text.Encoding.UTF8.GetBytes(Environment.NewLine);
                         foreach (var record in recordsequence.ReadLogRecords(recordsequence.BaseSequenceNumber, 
@@ -70,7 +72,11 @@ namespace ReportConverter
                         recordsequence.Dispose();
                         total++;
                     }
-                    catch (Exception) { failed++; }
+                    catch (Exception) {
+                        failed++;
+                        if (fs != null) { fs.Dispose(); File.Delete(fs.Name); }
+                        if (recordsequence != null) recordsequence.Dispose();
+                    }
                     BStart.Content = total + " converting, please wait...";
                     System.Windows.Forms.Application.DoEvents();
                 }
