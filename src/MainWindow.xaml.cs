@@ -60,7 +60,7 @@ namespace ReportConverter
                               LogRecordEnumeratorType.Next))
                         {
                             var bytearray = new byte[record.Data.Length];
-                            int result = record.Data.Read(bytearray, 0, (int)record.Data.Length);
+                            record.Data.Read(bytearray, 0, (int)record.Data.Length);
                             if (!String.IsNullOrEmpty(System.Text.Encoding.UTF8.GetString(bytearray)))
                             {
                                 fs.Write(bytearray, 0, bytearray.Length);
